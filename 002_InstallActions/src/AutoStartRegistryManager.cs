@@ -48,7 +48,7 @@ namespace InstallActions
                 {
                     Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true),
                     Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true),
-                    Registry.LocalMachine.OpenSubKey("\\SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run")
+                    Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run")
                 };
         }
 
@@ -106,7 +106,7 @@ namespace InstallActions
                 try
                 {
                     rkApp = registryKey;
-                    rkApp.DeleteValue("ProgressionServiceControl");
+                    rkApp.DeleteValue("ProgressionAvantageConfigurator");
                 }
                 catch {/*Nothing to do if the value does not exist*/}
             }

@@ -35,10 +35,13 @@ namespace InstallActions
 
         private static void ProcessInstall(String path)
         {
+            AutoStartRegistryManager.Instance.RegisterInStartup(path);
         }
         private static void ProcessUninstall()
         {
             StopService(AvantageClient.PLIVE_SYNC_SERVICE_NAME);
+            KillProgressionAvantageConfigurator();
+            AutoStartRegistryManager.Instance.Unregister();
         }
 
         private static void StopService(String serviceName)
