@@ -63,19 +63,20 @@ namespace Avantage
                         request.Method = "GET";
                         request.Timeout = 60000;
                         ProgressionUtils.AuthenticateRequest(request, config.PROGRESSION_USER, config.PROGRESSION_PWD, config.PROGRESSION_PASSKEY);
-                        HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                        string queueURL;
+                        using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                        {
+                            if (response.StatusCode != HttpStatusCode.OK)
+                                throw new Exception("An error occurred getting SQS Queue URL from Progession at " + url);
 
-                        if (response.StatusCode != HttpStatusCode.OK)
-                            throw new Exception("An error occurred getting SQS Queue URL from Progession at " + url);
+                            // Must run before the body is read, while the response headers are still
+                            // available; a returned pass key is persisted for the next authentication.
+                            ProcessPassKey(response);
 
-                        // Must run before the body is read, while the response headers are still
-                        // available; a returned pass key is persisted for the next authentication.
-                        ProcessPassKey(response);
-
-                        StreamReader reader = new StreamReader(response.GetResponseStream());
-                        string queueURL = reader.ReadToEnd();
-                        reader.Close();
-                        response.Close();
+                            StreamReader reader = new StreamReader(response.GetResponseStream());
+                            queueURL = reader.ReadToEnd();
+                            reader.Close();
+                        }
 
                         log.Info(string.Format("Got queue URL from Progression: {0}", queueURL));
 
