@@ -48,13 +48,15 @@ namespace InstallActions
         {
             try
             {
-                var controller = new ServiceController(serviceName);
-                if (controller.CanStop)
+                using (var controller = new ServiceController(serviceName))
                 {
-                    controller.Stop();
-                    // There is no timeout here, so this call blocks until the service reports
-                    // Stopped.
-                    controller.WaitForStatus(ServiceControllerStatus.Stopped);
+                    if (controller.CanStop)
+                    {
+                        controller.Stop();
+                        // There is no timeout here, so this call blocks until the service reports
+                        // Stopped.
+                        controller.WaitForStatus(ServiceControllerStatus.Stopped);
+                    }
                 }
             }
             catch (Exception error)
