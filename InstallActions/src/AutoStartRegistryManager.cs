@@ -98,15 +98,13 @@ namespace InstallActions
         /// </summary>
         public void Unregister()
         {
-            RegistryKey rkApp;
             foreach (RegistryKey registryKey in registryKeys)
             {
                 // Each key has its own try block, so a failure on one key does not stop deletion
                 // from the others.
                 try
                 {
-                    rkApp = registryKey;
-                    rkApp.DeleteValue("ProgressionAvantageConfigurator");
+                    registryKey.DeleteValue("ProgressionAvantageConfigurator");
                 }
                 catch {/*Nothing to do if the value does not exist*/}
             }
