@@ -39,9 +39,9 @@ namespace Avantage.command
         /// </summary>
         protected override bool processLine(string line)
         {
-			string[] expressions = line.Split(new char[]{','});
-            string status = expressions[2];
-            string data = expressions[3];
+			string[] fields = line.Split(new char[]{','});
+            string status = fields[2];
+            string data = fields[3];
             if (status == "ERR") {
                 sendResponse("ERROR: " + data);
                 throw new Exception(data);
