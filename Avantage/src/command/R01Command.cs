@@ -10,18 +10,18 @@ namespace Avantage.command
     /// </summary>
     public class R01Command : BaseCommand
     {
-        private string aux;
+        private string table;
         private string index;
 
-        public R01Command(Config config, BaseRequest request, string aux, string index) : base(config, request)
+        public R01Command(Config config, BaseRequest request, string table, string index) : base(config, request)
         {
-            this.aux = aux;
+            this.table = table;
             this.index = index;
         }
 
         protected override string getRequest()
         {
-            return reqNo + ",R01,," + aux + "," + index;
+            return reqNo + ",R01,," + table + "," + index;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Avantage.command
         public override void execute()
         {
             // Get header
-            R03Command r03command = new R03Command(config, this.request, connection, aux);
+            R03Command r03command = new R03Command(config, this.request, connection, table);
             r03command.execute();
             string header = String.Join(",", r03command.fields);
             debug(header);

@@ -9,24 +9,24 @@ namespace Avantage.command
     /// </summary>
     public class R03Command : BaseCommand
     {
-        private string aux;
+        private string table;
         public System.Collections.Generic.List<string> fields { get; }
 
-        public R03Command(Config config, BaseRequest request, string aux) : base(config, request)
+        public R03Command(Config config, BaseRequest request, string table) : base(config, request)
         {
-            this.aux = aux;
+            this.table = table;
             this.fields = new System.Collections.Generic.List<string>();
         }
 
-        public R03Command(Config config, BaseRequest request, MainTcpConnection connection, string aux) : base(config, request, connection)
+        public R03Command(Config config, BaseRequest request, MainTcpConnection connection, string table) : base(config, request, connection)
         {
-            this.aux = aux;
+            this.table = table;
             this.fields = new System.Collections.Generic.List<string>();
         }
 
         protected override string getRequest()
         {
-            return reqNo + ",R03," + aux;
+            return reqNo + ",R03," + table;
         }
 
         /// <summary>
